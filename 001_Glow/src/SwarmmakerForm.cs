@@ -959,13 +959,13 @@ namespace Glow {
 				string filename = new Regex(@"(?:_\d{3})?(?=\.[^.]*$)").Replace(saveFileDialog.FileName, string.Format("_{0:d3}", 1 + currentFrameNumber));
 				try {
 					screenBitmap.Save(filename, ImageFormat.Png);
+					statusBar.Text = string.Format("File \"{0}\" was saved successfully", new FileInfo(filename).Name);
 				}
 				catch (Exception exc) {
 					MessageBox.Show(exc.Message);
 					// The counter goes back to idle, so one failed write ends the whole export.
 					currentFrameNumber = int.MaxValue;
 				}
-				statusBar.Text = string.Format("File \"{0}\" was saved successfully", new FileInfo(filename).Name);
 			}
 			// The counter stops at int.MaxValue, so idle never wraps round into the export range.
 			if (currentFrameNumber < int.MaxValue) {
