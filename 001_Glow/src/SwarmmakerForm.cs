@@ -956,7 +956,7 @@ namespace Glow {
 				// This replaces any _ddd suffix already before the extension. Re-exporting to
 				// name_001.png then gives name_001.png, name_002.png and so on, not
 				// name_001_001.png.
-				string filename = new Regex(@"(?:_\d{3})?(?=\.[^.]*$)").Replace(saveFileDialog.FileName, string.Format("_{0:d3}", 1 + currentFrameNumber));
+				string filename = new Regex(@"(?:_\d{3})?(?=\.[^.]*$)").Replace(saveFileDialog.FileName, string.Format("_{0:d3}", 1 + currentFrameNumber), 1);
 				try {
 					screenBitmap.Save(filename, ImageFormat.Png);
 					statusBar.Text = string.Format("File \"{0}\" was saved successfully", new FileInfo(filename).Name);
