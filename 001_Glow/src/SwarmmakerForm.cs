@@ -962,9 +962,10 @@ namespace Glow {
 					statusBar.Text = string.Format("File \"{0}\" was saved successfully", new FileInfo(filename).Name);
 				}
 				catch (Exception exc) {
-					MessageBox.Show(exc.Message);
-					// The counter goes back to idle, so one failed write ends the whole export.
+					// The counter goes back to idle before the error box, whose loop paints again,
+					// so one failed write ends the whole export.
 					currentFrameNumber = int.MaxValue;
+					MessageBox.Show(exc.Message);
 				}
 			}
 			// The counter stops at int.MaxValue, so idle never wraps round into the export range.
