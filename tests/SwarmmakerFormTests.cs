@@ -298,7 +298,7 @@ namespace Glow.Tests {
 		}
 
 		[Fact]
-		public void F7RandomisesOnlyTheFocusedNumber() {
+		public void F7RandomisesTheFocusedNumberAndOtherKeysPassThrough() {
 			NumericUpDown trail = Number("Trail");
 			form.ActiveControl = trail;
 			Assert.True(Press(Keys.F7).Handled);
