@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Drawing;
 using System.Globalization;
 using System.IO;
@@ -105,7 +106,7 @@ namespace Glow.Tests {
 		}
 
 		[Fact]
-		public void PreviewShowsTheSwarmInItsColourInsideTheBitmapAndMoves() {
+		public void PreviewShowsTheSwarmInItsColourInsideTheBitmapMovesAndReleasesEachFrame() {
 			ColorDialog.Color = Color.Red;
 			for (int i = 0; i < (int) Number("Frames").Value; i++) {
 				Frame();
@@ -130,6 +131,17 @@ namespace Glow.Tests {
 			}
 			Assert.True(particlePixels > 0);
 			Assert.True(moved);
+
+			// Each frame's pen, brush, bitmap and graphics are released: at the largest size a
+			// hundred frames would otherwise hold hundreds of megabytes until finalizers run.
+			Number("BitmapSize").Value = Number("BitmapSize").Maximum;
+			Process process = Process.GetCurrentProcess();
+			long start = process.WorkingSet64;
+			for (int i = 0; i < 100; i++) {
+				Frame().Dispose();
+			}
+			process.Refresh();
+			Assert.InRange(process.WorkingSet64 - start, long.MinValue, 100L << 20);
 		}
 
 		[Fact]

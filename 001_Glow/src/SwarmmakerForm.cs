@@ -968,6 +968,10 @@ namespace Glow {
 					MessageBox.Show(exc.Message);
 				}
 			}
+			graphicsBitmap.Dispose();
+			screenBitmap.Dispose();
+			fillBrush.Dispose();
+			pen.Dispose();
 			// The counter stops at int.MaxValue, so idle never wraps round into the export range.
 			if (currentFrameNumber < int.MaxValue) {
 				currentFrameNumber++;
