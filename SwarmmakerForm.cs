@@ -35,10 +35,10 @@ namespace Glow {
 		private NumericUpDown numericUpDownSize;
 		private NumericUpDown numericUpDownCount;
 		private Label labelCount;
-		private Label label8;
-		private Label label7;
-		private Label label6;
-		private Label label5;
+		private Label labelCosY;
+		private Label labelSinY;
+		private Label labelCosX;
+		private Label labelSinX;
 		private NumericUpDown numericUpDownBitmapSize;
 		private Label labelBitmapSize;
 		private NumericUpDown numericUpDownFrames;
@@ -111,10 +111,10 @@ namespace Glow {
 			this.labelCount = new System.Windows.Forms.Label();
 			this.labelTrail = new System.Windows.Forms.Label();
 			this.labelSize = new System.Windows.Forms.Label();
-			this.label8 = new System.Windows.Forms.Label();
-			this.label7 = new System.Windows.Forms.Label();
-			this.label6 = new System.Windows.Forms.Label();
-			this.label5 = new System.Windows.Forms.Label();
+			this.labelCosY = new System.Windows.Forms.Label();
+			this.labelSinY = new System.Windows.Forms.Label();
+			this.labelCosX = new System.Windows.Forms.Label();
+			this.labelSinX = new System.Windows.Forms.Label();
 			this.labelSpeed = new System.Windows.Forms.Label();
 			this.labelFrames = new System.Windows.Forms.Label();
 			this.labelBitmapSize = new System.Windows.Forms.Label();
@@ -232,10 +232,10 @@ namespace Glow {
 			this.panelSettings.Controls.Add(this.labelCount);
 			this.panelSettings.Controls.Add(this.labelTrail);
 			this.panelSettings.Controls.Add(this.labelSize);
-			this.panelSettings.Controls.Add(this.label8);
-			this.panelSettings.Controls.Add(this.label7);
-			this.panelSettings.Controls.Add(this.label6);
-			this.panelSettings.Controls.Add(this.label5);
+			this.panelSettings.Controls.Add(this.labelCosY);
+			this.panelSettings.Controls.Add(this.labelSinY);
+			this.panelSettings.Controls.Add(this.labelCosX);
+			this.panelSettings.Controls.Add(this.labelSinX);
 			this.panelSettings.Controls.Add(this.labelSpeed);
 			this.panelSettings.Controls.Add(this.labelFrames);
 			this.panelSettings.Controls.Add(this.labelBitmapSize);
@@ -471,41 +471,41 @@ namespace Glow {
 			this.labelSize.Text = "Particle size:";
 			this.labelSize.TextAlign = System.Drawing.ContentAlignment.TopRight;
 			// 
-			// label8
+			// labelCosY
 			// 
-			this.label8.Location = new System.Drawing.Point(349, 92);
-			this.label8.Name = "label8";
-			this.label8.Size = new System.Drawing.Size(97, 16);
-			this.label8.TabIndex = 20;
-			this.label8.Text = "Vertical cosine:";
-			this.label8.TextAlign = System.Drawing.ContentAlignment.TopRight;
+			this.labelCosY.Location = new System.Drawing.Point(349, 92);
+			this.labelCosY.Name = "labelCosY";
+			this.labelCosY.Size = new System.Drawing.Size(97, 16);
+			this.labelCosY.TabIndex = 20;
+			this.labelCosY.Text = "Vertical cosine:";
+			this.labelCosY.TextAlign = System.Drawing.ContentAlignment.TopRight;
 			// 
-			// label7
+			// labelSinY
 			// 
-			this.label7.Location = new System.Drawing.Point(349, 66);
-			this.label7.Name = "label7";
-			this.label7.Size = new System.Drawing.Size(97, 16);
-			this.label7.TabIndex = 18;
-			this.label7.Text = "&Vertical sine:";
-			this.label7.TextAlign = System.Drawing.ContentAlignment.TopRight;
+			this.labelSinY.Location = new System.Drawing.Point(349, 66);
+			this.labelSinY.Name = "labelSinY";
+			this.labelSinY.Size = new System.Drawing.Size(97, 16);
+			this.labelSinY.TabIndex = 18;
+			this.labelSinY.Text = "&Vertical sine:";
+			this.labelSinY.TextAlign = System.Drawing.ContentAlignment.TopRight;
 			// 
-			// label6
+			// labelCosX
 			// 
-			this.label6.Location = new System.Drawing.Point(349, 40);
-			this.label6.Name = "label6";
-			this.label6.Size = new System.Drawing.Size(97, 16);
-			this.label6.TabIndex = 16;
-			this.label6.Text = "Horizontal cosine:";
-			this.label6.TextAlign = System.Drawing.ContentAlignment.TopRight;
+			this.labelCosX.Location = new System.Drawing.Point(349, 40);
+			this.labelCosX.Name = "labelCosX";
+			this.labelCosX.Size = new System.Drawing.Size(97, 16);
+			this.labelCosX.TabIndex = 16;
+			this.labelCosX.Text = "Horizontal cosine:";
+			this.labelCosX.TextAlign = System.Drawing.ContentAlignment.TopRight;
 			// 
-			// label5
+			// labelSinX
 			// 
-			this.label5.Location = new System.Drawing.Point(349, 14);
-			this.label5.Name = "label5";
-			this.label5.Size = new System.Drawing.Size(97, 16);
-			this.label5.TabIndex = 14;
-			this.label5.Text = "&Horizontal sine:";
-			this.label5.TextAlign = System.Drawing.ContentAlignment.TopRight;
+			this.labelSinX.Location = new System.Drawing.Point(349, 14);
+			this.labelSinX.Name = "labelSinX";
+			this.labelSinX.Size = new System.Drawing.Size(97, 16);
+			this.labelSinX.TabIndex = 14;
+			this.labelSinX.Text = "&Horizontal sine:";
+			this.labelSinX.TextAlign = System.Drawing.ContentAlignment.TopRight;
 			// 
 			// labelSpeed
 			// 
