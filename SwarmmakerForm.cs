@@ -652,23 +652,23 @@ namespace Glow {
 							control != numericUpDownFrames &&
 							control != numericUpDownSpeed
 						) {
-							NumericUpDown theNumbericUpDown = control as NumericUpDown;
+							NumericUpDown numericUpDown = control as NumericUpDown;
 							// Each value moves at random by at most half of a thousandth of its
 							// range, then is clamped to its limits. Bitmap size, frame count and
 							// speed are left unchanged so the output format stays the same.
-							decimal variation = (theNumbericUpDown.Maximum - theNumbericUpDown.Minimum) / 1000;
-							decimal newValue = theNumbericUpDown.Value + (decimal) random.Next() / int.MaxValue * variation - variation / 2;
-							theNumbericUpDown.Value = Math.Min(Math.Max(theNumbericUpDown.Minimum, newValue), theNumbericUpDown.Maximum);
+							decimal variation = (numericUpDown.Maximum - numericUpDown.Minimum) / 1000;
+							decimal newValue = numericUpDown.Value + (decimal) random.Next() / int.MaxValue * variation - variation / 2;
+							numericUpDown.Value = Math.Min(Math.Max(numericUpDown.Minimum, newValue), numericUpDown.Maximum);
 						}
 					}
 					break;
 				}
 				case Keys.F7: {
 					if (ActiveControl is NumericUpDown) {
-						NumericUpDown theNumbericUpDown = ActiveControl as NumericUpDown;
+						NumericUpDown numericUpDown = ActiveControl as NumericUpDown;
 						// This picks a uniform random value across the full range of the focused
 						// field.
-						theNumbericUpDown.Value = theNumbericUpDown.Minimum + (decimal) new Random().Next() / int.MaxValue * (theNumbericUpDown.Maximum - theNumbericUpDown.Minimum);
+						numericUpDown.Value = numericUpDown.Minimum + (decimal) new Random().Next() / int.MaxValue * (numericUpDown.Maximum - numericUpDown.Minimum);
 					}
 					break;
 				}
