@@ -876,7 +876,7 @@ namespace Glow {
 			Brush fillBrush = new SolidBrush(colorDialog.Color);
 			
 			int resolution = (int) numericUpDownBitmapSize.Value;
-			int frameSize = resolution / 2;
+			int halfSize = resolution / 2;
 			int frames = (int) numericUpDownFrames.Value;
 			int count = (int) numericUpDownCount.Value;
 			
@@ -886,15 +886,15 @@ namespace Glow {
 			double oneFrameWorth = Math.PI * 2 / (double) frames / count;
 			// A negative offset puts the trail end behind the particle. A negative Trail value
 			// moves it ahead instead.
-			double part = -oneFrameWorth * (double) numericUpDownTrail.Value;
+			double trailOffset = -oneFrameWorth * (double) numericUpDownTrail.Value;
 			float partSize = (float) numericUpDownSize.Value;
 			
 			int thickness = (int) numericUpDownThickness.Value;
 			
-			double tx = (double) numericUpDownSinX.Value;
-			double ty = (double) numericUpDownCosX.Value;
-			double dx = (double) numericUpDownSinY.Value;
-			double dy = (double) numericUpDownCosY.Value;
+			double sinX = (double) numericUpDownSinX.Value;
+			double cosX = (double) numericUpDownCosX.Value;
+			double sinY = (double) numericUpDownSinY.Value;
+			double cosY = (double) numericUpDownCosY.Value;
 
 			Image screenBitmap = new Bitmap(resolution, resolution);
 			Graphics graphicsBitmap = Graphics.FromImage(screenBitmap);
@@ -904,12 +904,12 @@ namespace Glow {
 			graphicsBitmap.SmoothingMode = SmoothingMode.AntiAlias;
 			for (double t = 0; t < Math.PI * 2; ) {
 				double angle = angleStart + t;
-				double x1 = frameSize + Math.Sin(angle * tx) * frameSize * 0.5 + Math.Cos(angle * ty) * frameSize * 0.5;
-				double y1 = frameSize + Math.Sin(angle * dx) * frameSize * 0.5 + Math.Cos(angle * dy) * frameSize * 0.5;
-				double x2 = frameSize + Math.Sin((angle + part) * tx) * frameSize * 0.5 + Math.Cos((angle + part) * ty) * frameSize * 0.5;
-				double y2 = frameSize + Math.Sin((angle + part) * dx) * frameSize * 0.5 + Math.Cos((angle + part) * dy) * frameSize * 0.5;
-				// x1 and y1 stay within 0..resolution, because each axis is frameSize plus two
-				// terms of at most frameSize/2.
+				double x1 = halfSize + Math.Sin(angle * sinX) * halfSize * 0.5 + Math.Cos(angle * cosX) * halfSize * 0.5;
+				double y1 = halfSize + Math.Sin(angle * sinY) * halfSize * 0.5 + Math.Cos(angle * cosY) * halfSize * 0.5;
+				double x2 = halfSize + Math.Sin((angle + trailOffset) * sinX) * halfSize * 0.5 + Math.Cos((angle + trailOffset) * cosX) * halfSize * 0.5;
+				double y2 = halfSize + Math.Sin((angle + trailOffset) * sinY) * halfSize * 0.5 + Math.Cos((angle + trailOffset) * cosY) * halfSize * 0.5;
+				// x1 and y1 stay within 0..resolution, because each axis is halfSize plus two
+				// terms of at most halfSize/2.
 				clip.X      = (float) Math.Min(clip.X,      Math.Floor(x1));
 				clip.Y      = (float) Math.Min(clip.Y,      Math.Floor(y1));
 				clip.Width  = (float) Math.Max(clip.Width,  Math.Ceiling(x1) - clip.X + partSize);
