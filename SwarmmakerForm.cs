@@ -883,7 +883,7 @@ namespace Glow {
 			// Frame step in radians. With frames 30 and count 15 it is 2π/450. The t loop steps by
 			// 2π/15, drawing one particle per step. After 30 frames angleStart has moved one
 			// particle spacing, so the last frame joins the first without a jump.
-			double oneFrameWorth = Math.PI * 2 / (double) frames / count;
+			double oneFrameWorth = Math.PI * 2 / frames / count;
 			// A negative offset puts the trail end behind the particle. A negative Trail value
 			// moves it ahead instead.
 			double trailOffset = -oneFrameWorth * (double) numericUpDownTrail.Value;
